@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.Scripting;
+
+
+public class Controls : MonoBehaviour
+{   
+    /// <summary>
+    /// The cancel button returns to the menu from any frame.
+    /// </summary>
+    void Update()
+    {
+        bool isQuit = Input.GetButtonDown("Cancel");
+        if (isQuit)
+        {
+            SceneManager.LoadScene("Menu");
+        }
+    }
+
+    /// <summary>
+    /// Clicking this object's collider also returns to the menu.
+    /// </summary>
+    private void OnMouseDown() {
+        SceneManager.LoadScene("Menu");
+    }
+}
