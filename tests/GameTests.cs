@@ -92,8 +92,9 @@ public class GameTests
         Assert.Same(player.gameObject, manager.GetPlayer());
         Assert.Equal((-7.5f, -5f, 7.5f, 5f), (manager.screenMin.x, manager.screenMin.y, manager.screenMax.x, manager.screenMax.y));
         var audio = manager.GetComponent<AudioSource>();
-        Assert.True(audio.loop && audio.isPlaying);
+        Assert.True(audio.loop);
         Assert.Equal("song", audio.clip.name);
+        Assert.Contains("song", Sounds);
         string status = Host.Run("status");
         Assert.Contains("health bar: " + string.Concat(Enumerable.Repeat("gold ", 14)) + "silver\n", status);
         Assert.Contains("Win screen alpha 0.00\nLose screen alpha 0.00\n", status);
@@ -261,6 +262,8 @@ public class GameTests
         WaitUntil(() => player.health < 43);
 
         WaitUntil(() => Inspector.Get<int>(enemy, "purse") >= 4, 1800);
+        Vector2 exitTarget = Inspector.Get<Vector2>(enemy, "target");
+        Assert.True(Math.Abs(exitTarget.x) > 7.5f || Math.Abs(exitTarget.y) > 5f);
         int count = 0;
         for (int i = 0; i < 600 && enemy.gameObject.activeSelf; i++)
         {
@@ -279,12 +282,14 @@ public class GameTests
         var player = StartRound();
         WaitUntil(() => player.health < 44);
         Assert.Equal(41, player.health);
+        Assert.Contains("health bar: " + string.Concat(Enumerable.Repeat("gold ", 13)) + "silver\n", Host.Run("status"));
         Assert.Equal(3, Coins.Count(c => c.isFlying));
+        var enemy = Enemies.Single();
         float hit = Time.time;
         float faintest = 1;
         while (player.isInvuln)
         {
-            Play("wait 1");
+            Play(enemy.transform.position.x < player.transform.position.x ? "hold left" : "hold right", "wait 1");
             Assert.Equal(41, player.health);
             faintest = Math.Min(faintest, player.GetComponent<SpriteRenderer>().color.a);
         }
@@ -292,6 +297,7 @@ public class GameTests
         Assert.Equal(0.4f, faintest);
         Assert.Equal(1f, player.GetComponent<SpriteRenderer>().color.a);
 
+        Play("hold");
         player.health = 3;
         WaitUntil(() => player.isDead);
         Assert.Equal(0, player.health);
@@ -302,6 +308,7 @@ public class GameTests
         Play("wait 120");
         Assert.Contains("Lose screen alpha 1.00\n", Host.Run("status"));
         WaitUntil(() => Time.time > 13 && Enemies.All(e => !e.gameObject.activeSelf), 1200);
+        Assert.All(Enemies, e => Assert.True(Math.Abs(e.transform.position.x) > 7.5f || Math.Abs(e.transform.position.y) > 5f));
         Assert.Equal(0, Inspector.Get<int>(GameManager.instance, "wave"));
     }
 
@@ -345,7 +352,7 @@ public class GameTests
         player.health = 1000;
         float previous = Time.time;
         int most = 0;
-        for (int wave = 1; wave <= 11; wave++)
+        for (int wave = 1; wave <= 12; wave++)
         {
             int before;
             int alive;
@@ -357,7 +364,9 @@ public class GameTests
                 most = Math.Max(most, GameManager.instance.GetEnemies().Count);
             } while (Inspector.Get<int>(GameManager.instance, "wave") < wave);
             Assert.Equal(Math.Max(12.5f - 0.5f * (wave - 1), 7.5f), Time.time - previous, 2);
-            Assert.Equal(Math.Min(Math.Min(wave / 3 + 1, 3), 8 - alive), Enemies.Length - before);
+            int count = Math.Min(wave / 3 + 1, 3);
+            Assert.Equal(count, Inspector.Get<int>(GameManager.instance, "spawnCount"));
+            Assert.Equal(Math.Min(count, 8 - alive), Enemies.Length - before);
             previous = Time.time;
         }
         Assert.Equal(8, most);

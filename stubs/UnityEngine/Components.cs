@@ -49,7 +49,6 @@ namespace UnityEngine
 
     public struct Bounds
     {
-        public Vector3 center;
         public Vector3 size;
     }
 
@@ -71,7 +70,7 @@ namespace UnityEngine
             }
         }
 
-        public override Bounds bounds => new Bounds { center = transform.position, size = new Vector3(2 * worldRadius, 2 * worldRadius, 2 * worldRadius) };
+        public override Bounds bounds => new Bounds { size = new Vector3(2 * worldRadius, 2 * worldRadius, 2 * worldRadius) };
     }
 
     /// <summary>A blank, named placeholder.</summary>
@@ -123,15 +122,11 @@ namespace UnityEngine
 
         public List<AudioClip> played { get; } = new List<AudioClip>();
 
-        public bool isPlaying { get; private set; }
+        public void Play() => played.Add(clip);
 
-        public void Play()
+        public void Stop()
         {
-            isPlaying = true;
-            played.Add(clip);
         }
-
-        public void Stop() => isPlaying = false;
 
         public void PlayOneShot(AudioClip clip, float volumeScale) => played.Add(clip);
     }

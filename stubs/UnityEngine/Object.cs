@@ -106,7 +106,7 @@ namespace UnityEngine
             Engine.scene.Add(this);
         }
 
-        public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        internal bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
         public void SetActive(bool value)
         {
@@ -170,10 +170,10 @@ namespace UnityEngine
     {
         public Vector3 localPosition;
         public Vector3 localScale = new Vector3(1, 1, 1);
-        public Transform parent { get; private set; }
+        internal Transform parent { get; private set; }
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
+        internal Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
 
         public Vector3 position
         {
