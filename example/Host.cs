@@ -64,7 +64,7 @@ public static class Host
     static string Status()
     {
         var text = new StringBuilder($"scene {Engine.sceneName}, time {Time.time:0.00} s\n");
-        var sources = Engine.objects.Select(g => g.GetComponent<AudioSource>()).Where(s => s != null);
+        var sources = Engine.objects.Select(g => g.GetComponent<AudioSource>()).Where(s => s != null).ToArray();
         text.AppendLine("sounds: " + string.Join(" ", sources.SelectMany(s => s.played).Select(c => c.name)));
         foreach (var source in sources)
         {

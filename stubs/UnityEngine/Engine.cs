@@ -82,7 +82,7 @@ namespace UnityEngine
                     }
                 }
             }
-            Resume(r => r.wait is WaitForSeconds w && Time.now + 1e-6 >= r.resumeAt);
+            Resume(r => r.wait is WaitForSeconds && Time.now + 1e-6 >= r.resumeAt);
             Resume(r => r.wait is WaitForEndOfFrame);
             if (pendingScene != null)
             {
