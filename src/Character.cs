@@ -276,9 +276,9 @@ public abstract class Character : MonoBehaviour
     /// </summary>
     protected void ThrowPunchLeft()
     {
+        isChargingLeft = false;
         if (!isPunchingLeft)
         {
-            isChargingLeft = false;
             isPunchingLeft = true;
             StartCoroutine(ThrowPunch(fistLeft));
         }
@@ -286,9 +286,9 @@ public abstract class Character : MonoBehaviour
 
     protected void ThrowPunchRight()
     {
+        isChargingRight = false;
         if (!isPunchingRight)
         {
-            isChargingRight = false;
             isPunchingRight = true;
             StartCoroutine(ThrowPunch(fistRight));
         }
@@ -533,10 +533,14 @@ public abstract class Character : MonoBehaviour
 
     /// <summary>
     /// Ends on reaching the goal or on an interrupt, which the next hit sets; the new roll started
-    /// by that hit runs alongside.
+    /// by that hit waits until this one has stopped.
     /// </summary>
     public IEnumerator RollToPosition(Vector3 position)
     {
+        while (rollInterrupt)
+        {
+            yield return new WaitForEndOfFrame();
+        }
         float startTime = Time.time;
 
         isRolling = true;
@@ -564,6 +568,7 @@ public abstract class Character : MonoBehaviour
             {
                 isRolling = false;
                 rollInterrupt = false;
+                yield break;
             }
 
             yield return new WaitForEndOfFrame();

@@ -170,6 +170,15 @@ public class GameTests
         Assert.True(Distance(enemy, player) > before);
         Assert.Equal(cam.originalPos, cam.transform.position);
         Assert.Equal(Rest(fist, "Left"), fist.transform.localPosition);
+
+        enemy.health = 20;
+        WaitUntil(() => Distance(enemy, player) < 1.8f);
+        Aim(enemy.transform.position);
+        Play("click left", "wait 2", "click right");
+        WaitUntil(() => enemy.health == 10, 20);
+        float second = Distance(enemy, player);
+        Play("wait 14");
+        Assert.True(Distance(enemy, player) > second + 0.5f);
     }
 
     [Fact]
