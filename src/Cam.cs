@@ -31,9 +31,8 @@ public class Cam : MonoBehaviour
     /// </summary>
     public IEnumerator ShakeCamera(float intensity)
     {
-        float curve = intensity;
-        float shakePower = maxShakePower * curve;
-        float shakeDuration = maxShakeDuration * curve;
+        float shakePower = maxShakePower * intensity;
+        float shakeDuration = maxShakeDuration * intensity;
         shakePower = Mathf.Min(shakePower, maxShakePower);
         shakeDuration = Mathf.Min(shakeDuration, maxShakeDuration);
         while (shakeDuration > 0)

@@ -112,7 +112,6 @@ public class Coin : MonoBehaviour
 
         GetComponent<Animator>().speed = 0.75f;
 
-        Coin thisCoin = GetComponent<Coin>();
         Color tmp = GetComponent<SpriteRenderer>().color;
         tmp.a = 1;
         GetComponent<SpriteRenderer>().color = tmp;
@@ -125,7 +124,6 @@ public class Coin : MonoBehaviour
 
         GetComponent<Animator>().speed = 0.75f;
 
-        Coin thisCoin = GetComponent<Coin>();
         Color tmp = GetComponent<SpriteRenderer>().color;
         tmp.a = 1;
         GetComponent<SpriteRenderer>().color = tmp;

@@ -10,8 +10,7 @@ public class Controls : MonoBehaviour
     /// </summary>
     void Update()
     {
-        bool isQuit = Input.GetButtonDown("Cancel");
-        if (isQuit)
+        if (Input.GetButtonDown("Cancel"))
         {
             SceneManager.LoadScene("Menu");
         }

@@ -70,8 +70,8 @@ public class GameManager : MonoBehaviour {
         SetCoins();
 
         // World-space corners of the camera view, used to keep the player on screen.
-        screenMin = (Vector2) Camera.main.ScreenToWorldPoint(new Vector2(0, 0));
-        screenMax = (Vector2) Camera.main.ScreenToWorldPoint(new Vector2(Screen.width, Screen.height));
+        screenMin = Camera.main.ScreenToWorldPoint(new Vector2(0, 0));
+        screenMax = Camera.main.ScreenToWorldPoint(new Vector2(Screen.width, Screen.height));
     }
 
     void Start() {
@@ -85,12 +85,10 @@ public class GameManager : MonoBehaviour {
     }
 
     void Update() {
-		bool esc = Input.GetButtonDown("Cancel");
-		if(esc) {
+		if(Input.GetButtonDown("Cancel")) {
 			SceneManager.LoadScene("Menu");
 		}
-        bool r = Input.GetKeyDown(KeyCode.R);
-        if(r) {
+        if(Input.GetKeyDown(KeyCode.R)) {
             SceneManager.LoadScene("Game");
         }
     }
