@@ -68,11 +68,11 @@ public class Coin : MonoBehaviour
                 timeDelta = 1;
             }
 
-            Color tmp = GetComponent<SpriteRenderer>().color;
+            Color color = GetComponent<SpriteRenderer>().color;
             // The fade runs ten times faster than the rise, so the coin goes fully transparent
             // once the curve passes 0.1.
-            tmp.a = 1 - (disappearCurve.Evaluate(timeDelta) * 10);
-            GetComponent<SpriteRenderer>().color = tmp;
+            color.a = 1 - (disappearCurve.Evaluate(timeDelta) * 10);
+            GetComponent<SpriteRenderer>().color = color;
 
             float moveX = (upPosition.x - transform.position.x) * disappearCurve.Evaluate(timeDelta) + transform.position.x;
             float moveY = (upPosition.y - transform.position.y) * disappearCurve.Evaluate(timeDelta) + transform.position.y;
@@ -112,9 +112,9 @@ public class Coin : MonoBehaviour
 
         GetComponent<Animator>().speed = 0.75f;
 
-        Color tmp = GetComponent<SpriteRenderer>().color;
-        tmp.a = 1;
-        GetComponent<SpriteRenderer>().color = tmp;
+        Color color = GetComponent<SpriteRenderer>().color;
+        color.a = 1;
+        GetComponent<SpriteRenderer>().color = color;
 
         StartCoroutine(Fly(new Vector3(target.x, target.y, transform.position.z)));
     }
@@ -124,9 +124,9 @@ public class Coin : MonoBehaviour
 
         GetComponent<Animator>().speed = 0.75f;
 
-        Color tmp = GetComponent<SpriteRenderer>().color;
-        tmp.a = 1;
-        GetComponent<SpriteRenderer>().color = tmp;
+        Color color = GetComponent<SpriteRenderer>().color;
+        color.a = 1;
+        GetComponent<SpriteRenderer>().color = color;
 
         StartCoroutine(Fly(new Vector3(to.x, to.y, transform.position.z)));
     }

@@ -29,18 +29,18 @@ public class HealthBar : MonoBehaviour {
         // With health 7: ceil(7/3)-1 = 2 full golds, then index 2 shows bronze for the remaining
         // 1.
         float fullSpaces = Mathf.Ceil(health / 3) - 1;
-        float emptySpaces = health % 3;
+        float remainder = health % 3;
         for(int i = 0; i < healths.Count; i++) {
             Transform obj = healths[i];
             if(i < fullSpaces) {
                 obj.GetComponent<SpriteRenderer>().sprite = healthGold;
                 obj.gameObject.SetActive(true);
             } else if(i == fullSpaces) {
-                if(emptySpaces == 2) {
+                if(remainder == 2) {
                     obj.GetComponent<SpriteRenderer>().sprite = healthSilver;
-                } else if(emptySpaces == 1) {
+                } else if(remainder == 1) {
                     obj.GetComponent<SpriteRenderer>().sprite = healthBronze;
-                } else if(emptySpaces == 0) {
+                } else if(remainder == 0) {
                     // An exact multiple of three makes the last slot gold too.
                     obj.GetComponent<SpriteRenderer>().sprite = healthGold;
                 }
